@@ -1,5 +1,5 @@
-// Stand-in for the plug-in loader (BepInEx): its attributes, its log and an in-memory config, with
-// only the members that the plug-in, the library's stand-in, the example and the tests call.
+// Stand-in for the plug-in loader (BepInEx): its attributes, its log and a config kept in memory
+// only, with only the members that are called.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -10,54 +10,36 @@ using UnityEngine;
 
 namespace BepInEx
 {
-    [AttributeUsage(AttributeTargets.Class)]
-    public class BepInPlugin : Attribute
+    public class BepInPlugin(string guid, string name, string version) : Attribute
     {
-        public BepInPlugin(string guid, string name, string version)
-        {
-            Name = name;
-        }
-
-        public string Name { get; }
+        public string Name { get; } = name;
     }
 
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public class BepInDependency : Attribute
+    public class BepInDependency(string guid, BepInDependency.DependencyFlags flags) : Attribute
     {
         public enum DependencyFlags
         {
             HardDependency = 1
         }
-
-        public BepInDependency(string guid, DependencyFlags flags)
-        {
-        }
     }
 
     public class BaseUnityPlugin : MonoBehaviour
     {
+        protected ManualLogSource Logger { get; }
+
+        public ConfigFile Config { get; } = new();
+
         protected BaseUnityPlugin()
         {
             Logger = new ManualLogSource(GetType().GetCustomAttribute<BepInPlugin>().Name);
         }
-
-        protected ManualLogSource Logger { get; }
-
-        public ConfigFile Config { get; } = new ConfigFile();
     }
 }
 
 namespace BepInEx.Logging
 {
-    public class ManualLogSource
+    public class ManualLogSource(string sourceName)
     {
-        private readonly string sourceName;
-
-        public ManualLogSource(string sourceName)
-        {
-            this.sourceName = sourceName;
-        }
-
         public void LogInfo(object data)
         {
             Console.WriteLine("[Info   :" + sourceName + "] " + data);
@@ -67,19 +49,16 @@ namespace BepInEx.Logging
 
 namespace BepInEx.Configuration
 {
-    // Kept in memory only: there is no file to load or save.
     public class ConfigFile
     {
-        internal readonly Dictionary<(string Section, string Key), ConfigEntryBase> Entries =
-            new Dictionary<(string Section, string Key), ConfigEntryBase>();
+        internal readonly Dictionary<(string Section, string Key), ConfigEntryBase> Entries = new();
 
         // Binding a section and key again hands back the entry already bound there.
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null)
         {
             if (!Entries.TryGetValue((section, key), out ConfigEntryBase entry))
             {
-                entry = new ConfigEntry<T>(defaultValue, configDescription);
-                Entries.Add((section, key), entry);
+                entry = Entries[(section, key)] = new ConfigEntry<T>(defaultValue, configDescription);
             }
 
             return (ConfigEntry<T>)entry;
@@ -91,57 +70,41 @@ namespace BepInEx.Configuration
         }
     }
 
-    public abstract class ConfigEntryBase
+    public abstract class ConfigEntryBase(ConfigDescription description)
     {
-        protected ConfigEntryBase(ConfigDescription description)
-        {
-            Description = description;
-        }
+        public ConfigDescription Description { get; } = description;
 
-        public ConfigDescription Description { get; }
-
-        // Writes a value that came from elsewhere (a sync) without raising SettingChanged.
+        // A sync writes the host's value without raising SettingChanged.
         internal abstract void SetQuietly(object value);
     }
 
-    public sealed class ConfigEntry<T> : ConfigEntryBase
+    public class ConfigEntry<T>(T defaultValue, ConfigDescription description) : ConfigEntryBase(description)
     {
-        private T value;
-
-        internal ConfigEntry(T defaultValue, ConfigDescription description) : base(description)
-        {
-            value = defaultValue;
-        }
+        private T current = defaultValue;
 
         public event EventHandler SettingChanged;
 
         public T Value
         {
-            get => value;
+            get => current;
             set
             {
-                this.value = Description?.AcceptableValues == null ? value : (T)Description.AcceptableValues.Clamp(value);
+                current = Description?.AcceptableValues == null ? value : (T)Description.AcceptableValues.Clamp(value);
                 SettingChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
         internal override void SetQuietly(object synced)
         {
-            value = (T)Convert.ChangeType(synced, typeof(T), CultureInfo.InvariantCulture);
+            current = (T)Convert.ChangeType(synced, typeof(T), CultureInfo.InvariantCulture);
         }
     }
 
-    public class ConfigDescription
+    public class ConfigDescription(string description, AcceptableValueBase acceptableValues, params object[] tags)
     {
-        public ConfigDescription(string description, AcceptableValueBase acceptableValues, params object[] tags)
-        {
-            AcceptableValues = acceptableValues;
-            Tags = tags;
-        }
+        public AcceptableValueBase AcceptableValues { get; } = acceptableValues;
 
-        public AcceptableValueBase AcceptableValues { get; }
-
-        public object[] Tags { get; }
+        public object[] Tags { get; } = tags;
     }
 
     public abstract class AcceptableValueBase
@@ -149,17 +112,8 @@ namespace BepInEx.Configuration
         internal abstract object Clamp(object value);
     }
 
-    public class AcceptableValueRange<T> : AcceptableValueBase where T : IComparable
+    public class AcceptableValueRange<T>(T minValue, T maxValue) : AcceptableValueBase where T : IComparable
     {
-        private readonly T minValue;
-        private readonly T maxValue;
-
-        public AcceptableValueRange(T minValue, T maxValue)
-        {
-            this.minValue = minValue;
-            this.maxValue = maxValue;
-        }
-
         internal override object Clamp(object value)
         {
             T given = (T)value;

@@ -1,7 +1,8 @@
-// Stand-in for the game's own classes: only the members that the plug-in, the example and the
-// tests call. The scaling methods do the game's real work on the fields that the plug-in writes.
+// Stand-in for the game's own classes: only the members that are called. The scaling methods do
+// the game's real work on the fields that the plug-in writes.
 using System;
 using System.Collections.Generic;
+using Jotunn.Entities;
 using UnityEngine;
 
 public class Game : MonoBehaviour
@@ -19,11 +20,10 @@ public class Game : MonoBehaviour
         instance = this;
     }
 
-    // Players in range of pos, the one there included, capped at the maximum.
+    // The players in range of pos, the one there included, capped at the maximum.
     public int GetPlayerDifficulty(Vector3 pos)
     {
-        int count = Player.s_players.FindAll(
-            player => Vector3.Distance(player.transform.position, pos) <= m_difficultyScaleRange).Count;
+        int count = Player.s_players.FindAll(p => Vector3.Distance(p.transform.position, pos) <= m_difficultyScaleRange).Count;
         return Math.Clamp(count, 1, m_difficultyScaleMaxPlayers);
     }
 
@@ -32,24 +32,17 @@ public class Game : MonoBehaviour
         return 1f + (GetPlayerDifficulty(pos) - 1) * m_damageScalePerPlayer;
     }
 
-    // Extra enemy health is applied as less damage dealt to the enemy.
+    // Extra enemy health is applied as less damage taken by the enemy.
     public float GetDifficultyDamageScaleEnemy(Vector3 pos)
     {
         return 1f / (1f + (GetPlayerDifficulty(pos) - 1) * m_healthScalePerPlayer);
     }
 }
 
-public class ZNet
+// A host or a solo game is the server; a client is not.
+public class ZNet(bool isServer)
 {
     public static ZNet instance;
-
-    private readonly bool isServer;
-
-    // A host or a solo game is the server; a client is not.
-    public ZNet(bool isServer)
-    {
-        this.isServer = isServer;
-    }
 
     public bool IsServer()
     {
@@ -60,7 +53,7 @@ public class ZNet
 public class Player : MonoBehaviour
 {
     public static Player m_localPlayer;
-    public static readonly List<Player> s_players = new List<Player>();
+    public static readonly List<Player> s_players = new();
 
     private void Awake()
     {
@@ -70,8 +63,7 @@ public class Player : MonoBehaviour
 
 public class Terminal
 {
-    internal static readonly Dictionary<string, Action<string[], Terminal>> Commands =
-        new Dictionary<string, Action<string[], Terminal>>();
+    internal static readonly Dictionary<string, ConsoleCommand> Commands = new();
 
     public void AddString(string text)
     {
@@ -82,9 +74,9 @@ public class Terminal
     public void TryRunCommand(string text)
     {
         string[] words = text.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-        if (words.Length > 0 && Commands.TryGetValue(words[0], out Action<string[], Terminal> run))
+        if (words.Length > 0 && Commands.TryGetValue(words[0], out ConsoleCommand command))
         {
-            run(words[1..], this);
+            command.Run(words[1..], this);
         }
     }
 }

@@ -1,5 +1,4 @@
-// Stand-in for the modding library (Jotunn): only the members that the plug-in, the example and
-// the tests call.
+// Stand-in for the modding library (Jotunn): only the members that are called.
 using System;
 using System.Collections.Generic;
 using BepInEx.Configuration;
@@ -39,12 +38,12 @@ namespace Jotunn.Managers
 {
     public class CommandManager
     {
-        public static CommandManager Instance { get; } = new CommandManager();
+        public static CommandManager Instance { get; } = new();
 
-        // Registers the command with the game's terminal, which then runs it by its name.
+        // The game's terminal then runs the command by its name.
         public void AddConsoleCommand(ConsoleCommand command)
         {
-            Terminal.Commands[command.Name] = command.Run;
+            Terminal.Commands[command.Name] = command;
         }
     }
 
@@ -52,17 +51,16 @@ namespace Jotunn.Managers
     {
         public static event EventHandler OnConfigurationSynchronized;
 
-        // A client's side of a sync: the host's values, by key, overwrite only the admin-only
-        // entries. Entries are written quietly, so the event is what tells a plug-in to re-read.
+        // A client's side of a sync: the host's values, by key, go into the admin-only entries
+        // alone, quietly, and the event then tells the plug-ins.
         public static void ReceiveHostValues(ConfigFile config, IDictionary<string, object> hostValues)
         {
-            foreach (KeyValuePair<(string Section, string Key), ConfigEntryBase> entry in config.Entries)
+            foreach (var (id, entry) in config.Entries)
             {
-                bool adminOnly = Array.Exists(entry.Value.Description?.Tags ?? Array.Empty<object>(),
-                    tag => tag is ConfigurationManagerAttributes { IsAdminOnly: true });
-                if (adminOnly && hostValues.TryGetValue(entry.Key.Key, out object value))
+                if (Array.Exists(entry.Description?.Tags ?? [], tag => tag is ConfigurationManagerAttributes { IsAdminOnly: true })
+                    && hostValues.TryGetValue(id.Key, out object value))
                 {
-                    entry.Value.SetQuietly(value);
+                    entry.SetQuietly(value);
                 }
             }
 
@@ -88,19 +86,7 @@ namespace Jotunn.Utils
         Always
     }
 
-    [AttributeUsage(AttributeTargets.Class)]
-    public class NetworkCompatibilityAttribute : Attribute
-    {
-        public NetworkCompatibilityAttribute(CompatibilityLevel level, VersionStrictness versionStrictness)
-        {
-        }
-    }
+    public class NetworkCompatibilityAttribute(CompatibilityLevel level, VersionStrictness strictness) : Attribute;
 
-    [AttributeUsage(AttributeTargets.Class)]
-    public class SynchronizationModeAttribute : Attribute
-    {
-        public SynchronizationModeAttribute(AdminOnlyStrictness strictness)
-        {
-        }
-    }
+    public class SynchronizationModeAttribute(AdminOnlyStrictness strictness) : Attribute;
 }

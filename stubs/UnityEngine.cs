@@ -1,23 +1,13 @@
-// Stand-in for the engine (UnityEngine): only the members that the plug-in, the game's stand-in,
-// the example and the tests call.
+// Stand-in for the engine (UnityEngine): only the members that are called.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 
 namespace UnityEngine
 {
-    public struct Vector3
+    public struct Vector3(float x, float y, float z)
     {
-        public float x;
-        public float y;
-        public float z;
-
-        public Vector3(float x, float y, float z)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-        }
+        public float x = x, y = y, z = z;
 
         public static float Distance(Vector3 a, Vector3 b)
         {
@@ -47,32 +37,27 @@ namespace UnityEngine
 
     public class GameObject
     {
-        private readonly List<Component> components = new List<Component>();
-        private readonly Transform transform = new Transform();
+        private readonly List<Component> components = new();
+        private readonly Transform transform = new();
 
-        // Like the engine, a new component is awake before it is handed back.
         public T AddComponent<T>() where T : Component, new()
         {
             T component = new T { transform = transform };
             components.Add(component);
-            Call(component, "Awake");
+            SendTo(component, "Awake");
             return component;
         }
 
         public void SendMessage(string methodName)
         {
-            foreach (Component component in components)
-            {
-                Call(component, methodName);
-            }
+            components.ForEach(component => SendTo(component, methodName));
         }
 
-        // Message methods are often private, so they are looked up as the engine does, by name.
-        private static void Call(Component component, string methodName)
+        // Message methods are often private, so they are found by name as the engine does.
+        private static void SendTo(Component component, string methodName)
         {
-            MethodInfo method = component.GetType().GetMethod(methodName,
-                BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            method?.Invoke(component, null);
+            component.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                ?.Invoke(component, null);
         }
     }
 }
