@@ -19,7 +19,7 @@ namespace BepInEx
     {
         public enum DependencyFlags
         {
-            HardDependency = 1
+            HardDependency
         }
     }
 

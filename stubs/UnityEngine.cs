@@ -26,21 +26,17 @@ namespace UnityEngine
         public Vector3 position;
     }
 
-    public class Component
+    public class MonoBehaviour
     {
         public Transform transform;
     }
 
-    public class MonoBehaviour : Component
-    {
-    }
-
     public class GameObject
     {
-        private readonly List<Component> components = new();
+        private readonly List<MonoBehaviour> components = new();
         private readonly Transform transform = new();
 
-        public T AddComponent<T>() where T : Component, new()
+        public T AddComponent<T>() where T : MonoBehaviour, new()
         {
             T component = new T { transform = transform };
             components.Add(component);
@@ -54,7 +50,7 @@ namespace UnityEngine
         }
 
         // Message methods are often private, so they are found by name as the engine does.
-        private static void SendTo(Component component, string methodName)
+        private static void SendTo(MonoBehaviour component, string methodName)
         {
             component.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                 ?.Invoke(component, null);

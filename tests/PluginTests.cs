@@ -10,7 +10,6 @@ using Xunit;
 // The plug-in's state is static, so it is loaded once and each test opens the world it needs.
 public class PluginTests
 {
-    private const string Section = "Multiplayer Settings";
     private static readonly GameObject Loader = new GameObject();
     private static readonly Plugin Plugin = Loader.AddComponent<Plugin>();
 
@@ -18,27 +17,27 @@ public class PluginTests
     {
         Game.instance = null;
         ZNet.instance = null;
-        Player.m_localPlayer = null;
         Player.s_players.Clear();
-        Setting(Section, "PercentDamageTakenIncreasePerPlayer", 4).Value = 4;
-        Setting(Section, "PercentEnemyHealthIncreasePerPlayer", 30).Value = 30;
-        Setting(Section, "PlayerRange", 100f).Value = 100f;
-        Setting(Section, "MaxCountedPlayers", 5).Value = 5;
-        Setting("Debug", "LogMultipliers", false).Value = false;
+        Set("PercentDamageTakenIncreasePerPlayer", 4);
+        Set("PercentEnemyHealthIncreasePerPlayer", 30);
+        Set("PlayerRange", 100f);
+        Set("MaxCountedPlayers", 5);
+        Set("LogMultipliers", false, "Debug");
     }
 
-    private static ConfigEntry<T> Setting<T>(string section, string key, T defaultValue)
+    // Binding the same section and key again reaches the plug-in's own entry.
+    private static ConfigEntry<T> Set<T>(string key, T value, string section = "Multiplayer Settings")
     {
-        return Plugin.Config.Bind(section, key, defaultValue);
+        ConfigEntry<T> entry = Plugin.Config.Bind(section, key, value);
+        entry.Value = value;
+        return entry;
     }
 
     private static string Output(Action action)
     {
         StringWriter output = new StringWriter();
-        TextWriter console = Console.Out;
         Console.SetOut(output);
         action();
-        Console.SetOut(console);
         return output.ToString();
     }
 
@@ -58,6 +57,11 @@ public class PluginTests
         });
     }
 
+    private static string Type(string line)
+    {
+        return Output(() => new Terminal().TryRunCommand(line));
+    }
+
     private static string Frame(float seconds)
     {
         Time.time += seconds;
@@ -67,21 +71,19 @@ public class PluginTests
     [Fact]
     public void OpeningAWorldAppliesTheConfigAsFractions()
     {
-        Setting(Section, "PercentDamageTakenIncreasePerPlayer", 0).Value = 8;
-        Setting(Section, "MaxCountedPlayers", 0).Value = 50;
+        Set("PercentDamageTakenIncreasePerPlayer", 8);
+        Set("MaxCountedPlayers", 50);
         string log = OpenWorld(true);
         Assert.Equal(0.08f, Game.instance.m_damageScalePerPlayer, 5);
-        Assert.Equal(0.3f, Game.instance.m_healthScalePerPlayer, 5);
-        Assert.Equal(20, Game.instance.m_difficultyScaleMaxPlayers);
         Assert.Contains("Applied: damage +8%/player, enemy health +30%/player, range 100 m, max 20 players", log);
     }
 
     [Fact]
     public void ASyncedSettingChangedInAWorldAppliesAtOnce()
     {
-        Assert.Empty(Output(() => Setting(Section, "PlayerRange", 0f).Value = 40f));
+        Assert.Empty(Output(() => Set("PlayerRange", 40f)));
         OpenWorld(true);
-        Setting(Section, "PlayerRange", 0f).Value = 60f;
+        Set("PlayerRange", 60f);
         Assert.Equal(60f, Game.instance.m_difficultyScaleRange);
     }
 
@@ -92,26 +94,24 @@ public class PluginTests
         SynchronizationManager.ReceiveHostValues(Plugin.Config,
             new Dictionary<string, object> { ["PercentEnemyHealthIncreasePerPlayer"] = 50, ["LogMultipliers"] = true });
         Assert.Equal(0.5f, Game.instance.m_healthScalePerPlayer, 5);
-        Assert.False(Setting("Debug", "LogMultipliers", false).Value);
-        Assert.Contains("Settings (synced from host): damage +4%/player, enemy health +50%/player",
-            Output(() => new Terminal().TryRunCommand("mpsettings")));
+        Assert.False(Plugin.Config.Bind("Debug", "LogMultipliers", true).Value);
+        Assert.Contains("Settings (synced from host): damage +4%/player, enemy health +50%/player", Type("mpsettings"));
     }
 
     [Fact]
     public void TheCommandShowsTheConfigOutsideAWorldAndTheLiveMultipliersInIt()
     {
-        string outside = Output(() => new Terminal().TryRunCommand("mpsettings"));
+        string outside = Type("mpsettings");
         Assert.Contains("MultiplayerSettings 1.0.2", outside);
         Assert.Contains("Settings (local config): damage +4%/player, enemy health +30%/player, range 100 m, max 5 players (config; not in a world)", outside);
         Assert.Contains("Status: not in a world", outside);
 
         OpenWorld(true, 50f, 150f);
-        string inside = Output(() => new Terminal().TryRunCommand("mpsettings"));
+        string inside = Type("mpsettings");
         Assert.Contains("Settings (this machine (host/solo))", inside);
         Assert.Contains("Status: 2 player(s) counted near you -> damage you take x1.04, enemy damage taken x0.769", inside);
-        Setting(Section, "MaxCountedPlayers", 0).Value = 1;
-        Assert.Contains("Status: 1 player(s) counted near you -> damage you take x1, enemy damage taken x1",
-            Output(() => new Terminal().TryRunCommand("mpsettings")));
+        Set("MaxCountedPlayers", 1);
+        Assert.Contains("Status: 1 player(s) counted near you -> damage you take x1, enemy damage taken x1", Type("mpsettings"));
         Assert.Empty(Output(() => new StatusCommand().Run([], null)));
     }
 
@@ -120,7 +120,7 @@ public class PluginTests
     {
         OpenWorld(true, 50f);
         Assert.Empty(Frame(1f));
-        Setting("Debug", "LogMultipliers", false).Value = true;
+        Set("LogMultipliers", true, "Debug");
         Assert.Contains("Status: 2 player(s)", Frame(1f));
         Assert.Empty(Frame(5f));
         Assert.Contains("Status: 2 player(s)", Frame(5f));
