@@ -89,7 +89,7 @@ namespace BepInEx.Configuration
             get => current;
             set
             {
-                current = Description?.AcceptableValues == null ? value : (T)Description.AcceptableValues.Clamp(value);
+                current = Description.AcceptableValues == null ? value : (T)Description.AcceptableValues.Clamp(value);
                 SettingChanged?.Invoke(this, EventArgs.Empty);
             }
         }

@@ -57,7 +57,7 @@ namespace Jotunn.Managers
         {
             foreach (var (id, entry) in config.Entries)
             {
-                if (Array.Exists(entry.Description?.Tags ?? [], tag => tag is ConfigurationManagerAttributes { IsAdminOnly: true })
+                if (Array.Exists(entry.Description.Tags, tag => tag is ConfigurationManagerAttributes { IsAdminOnly: true })
                     && hostValues.TryGetValue(id.Key, out object value))
                 {
                     entry.SetQuietly(value);
